@@ -75,7 +75,7 @@ namespace Android.Content {
     // Every context belongs to the one app: receivers and bound services are shared by all of them.
     public class Context {
         static readonly List<(BroadcastReceiver receiver, IntentFilter filter, Context context)> receivers = new List<(BroadcastReceiver, IntentFilter, Context)> ();
-        static readonly Dictionary<IServiceConnection, Service> bound = new Dictionary<IServiceConnection, Service> ();
+        static readonly HashSet<IServiceConnection> bound = new HashSet<IServiceConnection> ();
 
         public string PackageName => "com.melvedex.app";
         public string FilesDir => Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), PackageName, "files")).FullName;
@@ -101,7 +101,7 @@ namespace Android.Content {
             var instance = (Service) Activator.CreateInstance (service.Component);
             IBinder binder = instance.OnBind (service);
             if (binder == null) return false;
-            lock (bound) bound[connection] = instance;
+            lock (bound) bound.Add (connection);
             connection.OnServiceConnected (new ComponentName (), binder);
             return true;
         }

@@ -1,7 +1,6 @@
 // Does the MelveDex app's part: starts the plug-in, reads barcodes through it and stops it.
 // Usage: Host [--terminal NAME ADDRESS] [BARCODE...]
 using System;
-using System.Linq;
 using Com.Ingenico.Pclutilities;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Dalmero.iSMP.Droid;
