@@ -165,11 +165,11 @@ namespace MelveDex.Plugin.Dalmero.iSMP.Droid
 	{
 		private EAManagement eaManagement;
 
-		public BarcodeReader(IEAManagement IEAManagement)
+		public BarcodeReader(IEAManagement eaManagement)
 		{
 			// The service must be created with an EAManagement; any other IEAManagement leaves the
 			// field null.
-			eaManagement = IEAManagement as EAManagement;
+			this.eaManagement = eaManagement as EAManagement;
 		}
 
 		// always physical
