@@ -23,7 +23,7 @@ namespace MelveDex.Plugin.Dalmero.iSMP.Droid {
                     // The bytes are decoded with the platform default encoding; a missing
                     // "barcode" extra leaves barcode null and GetString throws.
                     string barcode_str = System.Text.Encoding.Default.GetString(barcode);
-                    int barcode_len = intent.GetIntExtra("barcode_symbology", -2);
+                    int barcode_symbology = intent.GetIntExtra("barcode_symbology", -2);
                     // The symbology extra is read but not mapped, so handlers always receive
                     // BarcodeType.Unknown.
                     BarcodeDataReceived?.Invoke(barcode_str, BarcodeType.Unknown);
