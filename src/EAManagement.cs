@@ -9,6 +9,7 @@ using MelveDex.Domain;
 using MelveDex.Domain.EFT;
 using MelveDex.Domain.ExternalAccessoryManagement;
 using MelveDex.Plugin.Dalmero.iSMP.Switch;
+using MelveDex.Plugin.Dalmero.iSMP.Droid.BRReceiver;
 using MelveDex.Core;
 using System.Linq;
 
@@ -192,7 +193,7 @@ namespace MelveDex.Plugin.Dalmero.iSMP.Droid
 		public void SetMode(ScanMode mode)
 		{
 			byte[] bufferRc = new byte[100];
-			eaManagement.pclServiceConnection.SetBarcodeReaderMode(0, bufferRc);
+			eaManagement.pclServiceConnection.SetBarcodeReaderMode(MyBRReceiver.BarcodeConstants.READER_MODE, bufferRc);
 		}
 
 		public void PowerOn()
