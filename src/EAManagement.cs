@@ -151,13 +151,12 @@ namespace MelveDex.Plugin.Dalmero.iSMP.Droid
 			Log(LoggingLevel.Trace, "GetConnectionStatusAsync()");
 			// This runs on a thread-pool thread, so OnConnectionStatusChanged can be raised off
 			// the UI thread.
-			ConnectionStatus status = await Task.Run(() =>
+			return await Task.Run(() =>
 			{
 				ConnectionStatus res = pclServiceConnection.isCompanionConnected();
 				UpdateConnectionStatusAndNotifyIfChanged(res);
 				return res;
 			});
-			return status;
 		}
 
 	}

@@ -122,7 +122,7 @@ namespace MelveDex.Plugin.Dalmero.iSMP.Droid {
                 try {
                     byte[] result = new byte[1];
                     // The result flag is ignored; only an exception stops the release.
-                    bool success = pclService.CloseBarcode (result);
+                    pclService.CloseBarcode (result);
                 } catch (System.Exception e) {
                     eam.Log (LoggingLevel.Error, e.Message);
                     // When close throws, the receiver stays registered and brReceiver is kept, so
